@@ -284,17 +284,17 @@ public class GameManager : MonoBehaviour
         if (ID == 3)
         {
             CrossingClosed_3 = !CrossingClosed_3;
-            if (CrossingClosed_3)
-                TrainCrossingObject_3.SetTrigger("Open");
             if (!CrossingClosed_3)
+                TrainCrossingObject_3.SetTrigger("Open");
+            if (CrossingClosed_3)
                 TrainCrossingObject_3.SetTrigger("Close");
         }
         if (ID == 4)
         {
             CrossingClosed_4 = !CrossingClosed_4;
-            if (CrossingClosed_4)
-                TrainCrossingObject_4.SetTrigger("Open");
             if (!CrossingClosed_4)
+                TrainCrossingObject_4.SetTrigger("Open");
+            if (CrossingClosed_4)
                 TrainCrossingObject_4.SetTrigger("Close");
         }
     }
