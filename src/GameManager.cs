@@ -306,8 +306,6 @@ public class GameManager : MonoBehaviour
         if (ActiveCars >= MaxActiveCars[Level])
             return;
 
-        ActiveCars++;
-
         bool IsBlocked = false;
         // One random retry, then the first free spawn point in array order.
         int Random = UnityEngine.Random.Range(0, CarSpawns_Pool.Length);
@@ -339,6 +337,8 @@ public class GameManager : MonoBehaviour
         if (Cars_Pool[CarInPool].gameObject.activeSelf)
             return;
 
+        // Counted only once a car is enabled, so a blocked or busy interval keeps its slot free.
+        ActiveCars++;
         Cars_Pool[CarInPool].EnableCar(CarSpawns_Pool[Random].transform);
         CarInPool++;
 
@@ -352,8 +352,6 @@ public class GameManager : MonoBehaviour
         // flag.
         if (ActiveTrains >= MaxActiveTrains[Level])
             return;
-
-        ActiveTrains++;
 
         bool IsBlocked = false;
         int Random = UnityEngine.Random.Range(0, TrainSpawns_Pool.Length);
@@ -385,6 +383,7 @@ public class GameManager : MonoBehaviour
         if (Trains_Pool[TrainInPool].gameObject.activeSelf)
             return;
 
+        ActiveTrains++;
         Trains_Pool[TrainInPool].EnableTrain(TrainSpawns_Pool[Random].transform);
         TrainInPool++;
 
