@@ -155,8 +155,9 @@ public class Car : MonoBehaviour
             // Freeing all axes lets the crash throw the car about. EnableCar restores the
             // constraints.
             RB.constraints = RigidbodyConstraints.None;
-            // No game over once a result screen is already showing.
-            if (!GM.UI_LevelFailed.activeSelf && !GM.UI_LevelFinished.activeSelf)
+            // No game over while play is stopped: on a result screen, while one fades in (a second
+            // crash would start a second GameOver that waits on the next fade) or when paused.
+            if (!GM.PauseGame)
             {
                 // Run on GameManager so the coroutine keeps going even if this car is deactivated.
                 GM.StartCoroutine(GM.GameOver());
