@@ -10,7 +10,7 @@ public class Scene
 {
     // Where the roads cross the track; a screen point lies over the same ground point.
     public static readonly float[] Roads = { -30.0f, -10.0f, 10.0f, 30.0f };
-    public const float TrainLength = 24.0f;
+    private const float TrainLength = 70.0f;
 
     public GameManager Manager;
     public ScreenFader Fader;
@@ -60,10 +60,11 @@ public class Scene
         scene.Fader = fader.AddComponent<ScreenFader>();
         scene.Fader.Fader = cover;
 
-        // Later levels have more cars at a time and a higher target.
-        gm.MaxActiveCars = new int[] { 4, 5, 6 };
+        // Long trains come from far off, so the first cars cross before the first train; later
+        // levels have a higher target.
+        gm.MaxActiveCars = new int[] { 6, 6, 6 };
         gm.MaxActiveTrains = new int[] { 2, 2, 2 };
-        gm.CarsCrossedForLevelUp = new int[] { 8, 12, 16 };
+        gm.CarsCrossedForLevelUp = new int[] { 9, 12, 16 };
         gm.Mask = 1 << 8;
         gm.TrainCrossing = Make("CrossingBell", root, 0, 0).AddComponent<AudioSource>();
         gm.SM = Make("Sounds", root, 0, 0).AddComponent<SoundManager>();
@@ -85,7 +86,7 @@ public class Scene
             scene.Barriers[i] = barrier.AddComponent<Animator>();
             Box(Make("StopLine_" + (i + 1), root, x, -12), 4, 1, true).gameObject.tag = "CarStopTrigger_" + crossing;
             Box(Make("CarFinish_" + (i + 1), root, x, 15), 4, 2, true).gameObject.tag = "CarFinishTrigger";
-            GameObject spawn = Make("CarSpawn_" + (i + 1), root, x, -40);
+            GameObject spawn = Make("CarSpawn_" + (i + 1), root, x, -50);
             Box(spawn, 3, 5, true);
             gm.CarSpawns_Pool[i] = spawn.AddComponent<CarSpawn>();
         }
@@ -94,11 +95,11 @@ public class Scene
         gm.TrainCrossingObject_3 = scene.Barriers[2];
         gm.TrainCrossingObject_4 = scene.Barriers[3];
 
-        GameObject trainSpawn = Make("TrainSpawn", root, -60, 0);
+        GameObject trainSpawn = Make("TrainSpawn", root, -240, 0);
         trainSpawn.transform.eulerAngles = new Vector3(0, 90, 0);
         Box(trainSpawn, TrainLength + 2, 6, true);
         gm.TrainSpawns_Pool = new CarSpawn[] { trainSpawn.AddComponent<CarSpawn>() };
-        Box(Make("TrainFinish", root, 90, 0), 2, 6, true).gameObject.tag = "TrainFinishTrigger";
+        Box(Make("TrainFinish", root, 130, 0), 2, 6, true).gameObject.tag = "TrainFinishTrigger";
         Box(Make("TrainsCrossedCheck", root, 45, 0), 2, 6, true).gameObject.AddComponent<TrainsCrossedCheck>();
         GameObject warning = Make("TrainArrow", root, -44, 0);
         Box(warning, 2, 6, true);

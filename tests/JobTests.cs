@@ -51,7 +51,7 @@ public class JobTests : IDisposable
         run.Do("level 1");
         Assert.True(run.Gm.PauseGame);
         run.Player.Wait(1.0f);
-        Assert.StartsWith("screens: UI_InGame UI_Tutorial | label 00/08 |", run.Player.Status());
+        Assert.StartsWith("screens: UI_InGame UI_Tutorial | label 00/09 |", run.Player.Status());
         Assert.Equal(0, run.Gm.Level);
         Assert.Equal(2.0f, run.Gm.carspawntimer, 3);
         Assert.Equal(5.0f, run.Gm.trainspawntimer, 3);
@@ -66,7 +66,7 @@ public class JobTests : IDisposable
         Car car = Assert.Single(run.ActiveCars);
         Assert.Contains(car.transform.position.x, Scene.Roads);
         Train train = Assert.Single(run.Gm.Trains_Pool, t => t.gameObject.activeSelf);
-        Assert.InRange(train.transform.position.x, -60.0f, -59.0f);
+        Assert.InRange(train.transform.position.x, -240.0f, -239.0f);
         run.TapAllBarriers();
 
         run.Player.Wait(3.0f);
@@ -126,8 +126,8 @@ public class JobTests : IDisposable
         run.TapBarrier(car.CarStopTrigger);
         Assert.True(run.WaitUntil(() => !car.gameObject.activeSelf, 10));
         // Other cars on that road may cross with it.
-        Assert.InRange(run.Gm.CarsCrossed, 1, run.Gm.MaxActiveCars[0]);
-        Assert.Equal("0" + run.Gm.CarsCrossed + "/08", run.Gm.CarsLeft.text);
+        Assert.InRange(run.Gm.CarsCrossed, 1, 8);
+        Assert.Equal("0" + run.Gm.CarsCrossed + "/09", run.Gm.CarsLeft.text);
     }
 
     [Fact]
@@ -146,11 +146,11 @@ public class JobTests : IDisposable
         run.StartLevel(1);
         run.Gm.MaxActiveTrains[0] = 0;
         run.TapAllBarriers();
-        Assert.True(run.WaitUntil(() => run.Scene.Arrow.activeSelf, 2));
+        Assert.True(run.WaitUntil(() => run.Scene.Arrow.activeSelf, 30));
         run.Player.Wait(3.0f);
         // The train leaves the arrow's trigger and enters it again.
         Transform train = run.Gm.Trains_Pool.Single(t => t.gameObject.activeSelf).transform;
-        train.position = new Vector3(-200, 0, 0);
+        train.position = new Vector3(-1000, 0, 0);
         Engine.Frame(Player.FrameTime);
         train.position = new Vector3(-50, 0, 0);
         run.Player.Wait(4.8f);
@@ -176,7 +176,7 @@ public class JobTests : IDisposable
     {
         run.StartLevel(1);
         run.FinishLevel();
-        Assert.StartsWith("screens: UI_LevelFinished | label 08/08 |", run.Player.Status());
+        Assert.StartsWith("screens: UI_LevelFinished | label 09/09 |", run.Player.Status());
         Assert.Contains("Sound: FinishSound", run.Logged);
         Assert.Contains("Analytics: Gameplay / Level / Finished Level: 0 / 1", run.Logged);
         Assert.Equal(2, PlayerPrefs.GetInt("LevelsUnlocked"));
@@ -207,7 +207,7 @@ public class JobTests : IDisposable
         run.Do("replay");
         Assert.True(run.Gm.PauseGame);
         run.Player.Wait(1.0f);
-        Assert.Matches("^screens: UI_InGame .*\\| label 00/08 \\|", run.Player.Status());
+        Assert.Matches("^screens: UI_InGame .*\\| label 00/09 \\|", run.Player.Status());
         Assert.Equal(0, run.Gm.Level);
         Assert.False(run.Gm.PauseGame);
         Assert.Equal(1, PlayerPrefs.GetInt("ShowAdvertisement"));
@@ -236,10 +236,10 @@ public class JobTests : IDisposable
     {
         run.StartLevel(1);
         run.TapBarrier(1);
-        Assert.True(run.WaitUntil(() => run.Scene.Arrow.activeSelf, 2));
+        Assert.True(run.WaitUntil(() => run.Scene.Arrow.activeSelf, 30));
         run.Do("pause");
         string status = run.Do("menu");
-        Assert.StartsWith("screens: UI_MainMenu | label 00/08 | crossings 1 open (Open) 2 open (Open)", status);
+        Assert.StartsWith("screens: UI_MainMenu | label 00/09 | crossings 1 open (Open) 2 open (Open)", status);
         Assert.EndsWith("| cars 0 (0 waiting) | trains 0", status);
         Assert.False(run.Scene.Arrow.activeSelf);
         Assert.True(run.Gm.PauseGame);
@@ -257,7 +257,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void ATokenIsRegisteredOnThePushServerAndTheGlobalTopicSubscribed()
+    public async Task ATokenIsRegisteredOnThePushServerAndTheGlobalTopicSubscribed()
     {
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -274,9 +274,9 @@ public class JobTests : IDisposable
             Task<HttpListenerContext> request = server.GetContextAsync();
             pushed.Do("token abc123");
             string query = "/androidpush.php?savedevicecode=abc123&bid=" + vg_interstitial.GBundleId + "&deviceid=device-7";
-            Assert.True(request.Wait(10000));
-            Assert.Equal(query, request.Result.Request.Url.PathAndQuery);
-            request.Result.Response.Close();
+            HttpListenerContext context = await request.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(query, context.Request.Url.PathAndQuery);
+            context.Response.Close();
             Assert.True(SpinWait.SpinUntil(() => pushed.Logged.Contains(query + ": done"), 10000));
             Assert.Contains("global", FirebaseMessaging.Topics);
         }

@@ -21,7 +21,7 @@ public class RuleTests : IDisposable
     {
         run.Gm.Level = 0;
         run.Gm.CarsCrossed = 3;
-        Assert.Equal("03/08", run.Gm.SetCarsLeftText());
+        Assert.Equal("03/09", run.Gm.SetCarsLeftText());
         run.Gm.Level = 1;
         run.Gm.CarsCrossed = 10;
         Assert.Equal("10/12", run.Gm.SetCarsLeftText());
@@ -102,5 +102,22 @@ public class RuleTests : IDisposable
         FirebaseMessaging.DeliverMessage(new FirebaseMessage { Notification = untitled });
         Assert.DoesNotContain("No title", run.Logged);
         Assert.True(FCMBridge.CheckNotificationReceivedFlag());
+    }
+
+    [Fact]
+    public void ASecondCrashWhileTheLevelFailsLetsReplayWork()
+    {
+        run.StartLevel(1);
+        Assert.True(run.WaitUntil(() => run.Gm.PauseGame, 120));
+        // Another car runs into a train while the failed screen fades in.
+        Transform car = run.ActiveCars.First().transform;
+        car.position = new Vector3(0, 0, 1000);
+        Engine.Frame(Player.FrameTime);
+        car.position = run.Gm.Trains_Pool.First(t => t.gameObject.activeSelf).transform.position;
+        run.Player.Wait(2.0f);
+        run.Do("replay");
+        run.Player.Wait(1.0f);
+        Assert.StartsWith("screens: UI_InGame", run.Player.Status());
+        Assert.Single(run.Logged.Split("GameOver Level").Skip(1));
     }
 }

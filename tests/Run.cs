@@ -72,7 +72,7 @@ public sealed class Run : IDisposable
     public void StopTrains()
     {
         Gm.MaxActiveTrains[Gm.Level] = 0;
-        Assert.True(WaitUntil(() => Gm.Trains_Pool.All(t => !t.gameObject.activeSelf), 40));
+        Assert.True(WaitUntil(() => Gm.Trains_Pool.All(t => !t.gameObject.activeSelf), 90));
     }
 
     // Holds the cars while the trains go, then lets every car over until the target is reached.
