@@ -62,7 +62,7 @@ public class Car : MonoBehaviour
 
         //MOVING
         if (RB.velocity.magnitude <= MaxSpeed)
-            RB.AddRelativeForce(Vector3.forward * Acceleration);
+            RB.AddRelativeForce(Vector3.forward * Acceleration * Time.deltaTime, ForceMode.Impulse);
 
 
         //SET CAR BACK GO IF CLOSED

@@ -27,12 +27,12 @@ public class FCMBridge : MonoBehaviour
             }
         });
         Debug.Log("FCMBridge: Awaken");
-        Register();
        
         instance = this;
         // OnTokenReceived and OnMessageReceived are static and use instance and its javaClass, so
         // both must be set before either event fires.
         javaClass = new AndroidJavaClass("com.dalderio.fcmclient.FCMManager");
+        Register();
         DontDestroyOnLoad(this);
     }
 
@@ -41,9 +41,10 @@ public class FCMBridge : MonoBehaviour
         Debug.Log("FCMBridge: Register On Server: " + registrationId);
 
      
-        WWW www = new WWW(vg_interstitial.houseadslink + "/androidpush.php?savedevicecode=" + registrationId + "&bid=" + vg_interstitial.GBundleId + "&deviceid=" + this.UniqueIdentifier);
-
-        yield return www;
+        using (WWW www = new WWW(vg_interstitial.houseadslink + "/androidpush.php?savedevicecode=" + registrationId + "&bid=" + vg_interstitial.GBundleId + "&deviceid=" + this.UniqueIdentifier))
+        {
+            yield return www;
+        }
 
     }
     private void Register()

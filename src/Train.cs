@@ -33,9 +33,10 @@ public class Train : MonoBehaviour
         if (GM.PauseGame)
             return;
 
-        // Force is applied only while at or under the cap, so speed settles around it.
+        // Force is applied only while at or under the cap, so speed settles around it. As an
+        // impulse over this frame's time, it speeds the train up alike at any frame rate.
         if (RB.velocity.magnitude <= ActualMaxSpeed)
-            RB.AddRelativeForce(Vector3.forward * Acceleration);
+            RB.AddRelativeForce(Vector3.forward * Acceleration * Time.deltaTime, ForceMode.Impulse);
     }
 
     private void OnTriggerEnter(Collider other)

@@ -16,6 +16,11 @@ namespace UnityEngine
         FreezeRotationZ = 64
     }
 
+    public enum ForceMode
+    {
+        Impulse = 1
+    }
+
     public class Rigidbody : Component
     {
         public Vector3 velocity;
@@ -34,15 +39,15 @@ namespace UnityEngine
             }
         }
 
-        // The force is turned by the body's heading, then applied for one frame.
-        public void AddRelativeForce(Vector3 force)
+        // The force is turned by the body's heading; an impulse changes the velocity at once (mass 1).
+        public void AddRelativeForce(Vector3 force, ForceMode mode)
         {
             if (isKinematic)
                 return;
             double yaw = transform.eulerAngles.y * Math.PI / 180.0;
             float sin = (float)Math.Sin(yaw);
             float cos = (float)Math.Cos(yaw);
-            velocity += new Vector3(force.x * cos + force.z * sin, force.y, force.z * cos - force.x * sin) * Time.deltaTime;
+            velocity += new Vector3(force.x * cos + force.z * sin, force.y, force.z * cos - force.x * sin);
         }
     }
 

@@ -127,7 +127,7 @@ namespace UnityEngine
     /// A real HTTP GET that logs its result when the answer or the failure comes; a failure lands
     /// in error and never throws. Yielded by a coroutine, it holds it until then.
     /// </summary>
-    public class WWW : IEnumerator
+    public class WWW : IEnumerator, IDisposable
     {
         private static readonly HttpClient Client = new HttpClient();
         private readonly Task Request;
@@ -162,6 +162,11 @@ namespace UnityEngine
         public bool MoveNext() => !isDone;
 
         public void Reset()
+        {
+        }
+
+        // Nothing is held: the answer is released as soon as it is read.
+        public void Dispose()
         {
         }
     }
