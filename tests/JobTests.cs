@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// One test a job of shared/jobs.md, in its order.
+/// One test for each thing the game offers, in the order a player meets them.
 /// </summary>
 public class JobTests : IDisposable
 {
